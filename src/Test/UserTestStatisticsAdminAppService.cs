@@ -1,0 +1,145 @@
+using QuaviNia.TaldeTia.AIStudy.Test.Admin.Dtos;
+using System;
+using System.Threading.Tasks;
+using Volo.Abp.Application.Dtos;
+using Volo.Abp.Content;
+using System.Collections.Generic;
+using Volo.Abp;
+using Z = QuaviNia.TaldeTia.Common.Common.Extensions.Z;
+using System.Linq;
+using Volo.Abp.ObjectMapping;
+using QuaviNia.TaldeTia.Common.Common.VerificationUtil;
+
+namespace QuaviNia.TaldeTia.AIStudy.Test
+{
+    /// <summary>
+    /// Admin-side statistics service: records a result and ranks users across all stores by how
+    /// many non-practice tests they have statistics for.
+    /// </summary>
+    public class UserTestStatisticsAdminAppService : AIStudyAppService, IUserTestStatisticsAdminAppService
+    {
+
+        private readonly Interface.IUserTestStatisticsRepository _userTestStatisticsRepository;
+
+				private readonly Manager.UserTestStatisticsManager _userTestStatisticsManager;
+
+			private readonly ITestsRepository _testsRepository;
+
+			private readonly QuaviNia.TaldeTia.Site.User.IIdentityUserRepository _identityUserRepository;
+
+			private readonly IUserTestsRepository _userTestsRepository;
+
+        public UserTestStatisticsAdminAppService(Interface.IUserTestStatisticsRepository userTestStatisticsRepository, Manager.UserTestStatisticsManager userTestStatisticsManager
+				, ITestsRepository testsRepository, QuaviNia.TaldeTia.Site.User.IIdentityUserRepository identityUserRepository, IUserTestsRepository userTestsRepository)
+        {
+            _userTestStatisticsRepository = userTestStatisticsRepository;
+						_userTestStatisticsManager = userTestStatisticsManager;
+
+						_testsRepository = testsRepository;
+						_identityUserRepository = identityUserRepository;
+						_userTestsRepository = userTestsRepository;
+        }
+
+
+				/// <summary>
+	/// 新增用户测试统计信息
+	/// </summary>
+	/// <param name="input"></param>
+	/// <returns></returns>
+	public async Task<UserTestStatisticsCreateResponseDto> InsertAsync(UserTestStatisticsCreateDto input)
+    {
+			// The manager builds the entity from the raw input; the repository insert below is
+			// what persists it, so both steps are needed.
+			var model = await _userTestStatisticsManager.CreateAsync(
+                                  					input.UserTestId,
+                                  					input.IsRight,
+                                  					input.CorrectPercent,
+                                  					input.TotalRating,
+                                  					input.Date).ConfigureAwait(false);
+
+			// Reassigned so the mapped response carries values set on insert, such as the
+			// generated key.
+			model = await _userTestStatisticsRepository.InsertAsync(model).ConfigureAwait(false);
+            return ObjectMapper.Map<UserTestStatistics, UserTestStatisticsCreateResponseDto>(model);
+    }
+
+
+		/// <summary>
+/// 测试统计分页
+/// </summary>
+/// <param name="input"></param>
+/// <returns></returns>
+public async Task<PagedResultDto<UserTestStatisticsPageResponseDto>> GetPageAsync(UserTestStatisticsPageRequestDto input)
+    {
+        // 1. 构建基础查询
+        var page = new PagedAndSortedResultRequestDto
+				{
+					SkipCount = (input.CurrentPage -1) * input.MaxResultCount,
+					MaxResultCount = input.MaxResultCount == 0 ? 20 : input.MaxResultCount,
+				};
+
+
+        var query = await _userTestStatisticsRepository.GetQueryableAsync().ConfigureAwait(false);
+        var query1 = await _testsRepository.GetQueryableAsync().ConfigureAwait(false);
+        var query2 = await _userTestsRepository.GetQueryableAsync().ConfigureAwait(false);
+
+
+        // Each row is one statistics record joined to its user test and test; practice attempts
+        // are excluded here, so a user's count is the number of statistics records on non-practice
+        // tests.
+        var q = query2.Where(uw => uw.TestType != "practice").Join(query1, uw => uw.TestId, w => w.Id, (uw, w) => new { uw, w }).Join(query, can => can.uw.Id, consume => consume.UserTestId, (can, consume) => new { can, consume });
+        
+        
+        // 3. 处理分组条件
+        var gr = q.GroupBy(u => u.can.uw.UserId).Select(g => new
+        {
+            UserId = g.Key,
+            GuessCount = g.Count()
+        });// 按用户ID分组
+        // This denominator counts practice user tests instead, while the numerator above excludes
+        // them. For example, 3 counted records against a total of 12 gives a ratio of 0.25.
+        var totalCount = query1.Join(query2,c => c.Id, q => q.TestId, (c,q) => new { c, q }).Where(t => t.q.TestType == "practice").LongCount();
+
+
+
+        // 4. 排序
+        var sortedQuery = gr.OrderByDescending(g => g.GuessCount);
+
+        // 5. 分页
+        var pagedList = sortedQuery.Skip(page.SkipCount).Take(page.MaxResultCount).ToList();
+
+
+        var userIds = pagedList.Select(x => x.UserId).ToList();
+        // One batch lookup for the page's users instead of one query per user.
+        var users = await _identityUserRepository.GetListByIdListAsync(userIds);
+
+        var items = new List<UserTestStatisticsPageResponseDto>();
+        foreach (var x in pagedList)
+        {
+		    var dto = new UserTestStatisticsPageResponseDto
+			{
+				UserId = x.UserId,
+				SimulateCount = x.GuessCount,
+				TotalAnswered = totalCount,
+				FinishPer = totalCount == 0? 0 :(decimal) x.GuessCount / totalCount
+			};
+			// A user missing from the lookup still gets a row, with UserName left unset.
+			var user = users.FirstOrDefault(u => u.Id == x.UserId);
+        if (user != null)
+        {
+            dto.UserName = user.Name;
+        }
+			items.Add(dto);
+        }
+
+        // 6. 返回结果
+        return new PagedResultDto<UserTestStatisticsPageResponseDto>(
+            (int)totalCount,
+            items
+        );
+    }
+
+	}
+
+
+}
