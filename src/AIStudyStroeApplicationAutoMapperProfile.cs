@@ -2,6 +2,7 @@ using AutoMapper;
 using QuaviNia.TaldeTia.AIStudy.Test;
 using QuaviNia.TaldeTia.AIStudy.Test.Dtos;
 using QuaviNia.TaldeTia.AIStudy.Test.Store.Dtos;
+using QuaviNia.TaldeTia.Helper;
 
 namespace QuaviNia.TaldeTia.AIStudy;
 
@@ -30,5 +31,8 @@ public class AIStudyStroeApplicationAutoMapperProfile : Profile
 
         // The page map lists no members, so it uses plain by-name mapping.
         CreateMap<Tests, TestsPageResponseDto>(MemberList.Source);
+
+        // Tests keep their prompts as JSON text.
+        CreateMap<string, List<TestPromptsDto>>().ConvertUsing(s => JsonHelper.Deserialize<List<TestPromptsDto>>(s));
     }
 }

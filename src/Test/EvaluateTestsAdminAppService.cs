@@ -9,11 +9,8 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Domain.Repositories;
-using QuaviNia.TaldeTia.AIStudy.Test.Enum;
 using QuaviNia.TaldeTia.AIStudy.Test.Manager;
 using QuaviNia.TaldeTia.AIStudy.Test.Dtos;
-using QuaviNia.TaldeTia.AIStudy.Test.Anwcers.Interface;
-using QuaviNia.TaldeTia.AIStudy.Test.Manager.AnswerManager;
 using QuaviNia.TaldeTia.AIStudy.Enum;
 
 namespace QuaviNia.TaldeTia.AIStudy.Test

@@ -2,9 +2,6 @@ using System.Linq.Expressions;
 using Volo.Abp.Application.Dtos;
 using QuaviNia.TaldeTia.AIStudy.Test.Interface;
 using QuaviNia.TaldeTia.AIStudy.Test.Manager;
-using QuaviNia.TaldeTia.Site.Interface;
-using QuaviNia.TaldeTia.AIStudy.Test.Anwcers.Interface;
-using QuaviNia.TaldeTia.AIStudy.Test.Manager.AnswerManager;
 using QuaviNia.TaldeTia.AIStudy.Test.Admin.Dtos;
 using QuaviNia.TaldeTia.AIStudy.Test.Dtos;
 

@@ -1,4 +1,3 @@
-using DeviceDetectorNET;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Uow;
 using QuaviNia.TaldeTia.AIStudy.Test.App.Dtos;

@@ -1,4 +1,3 @@
-using DeviceDetectorNET;
 using Volo.Abp.Domain.Repositories;
 using QuaviNia.TaldeTia.AIStudy.Test.Interface;
 using QuaviNia.TaldeTia.AIStudy.Test.Store.Dtos;

@@ -2,7 +2,6 @@ using QuaviNia.TaldeTia.AIStudy.Test;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;
 using System.Linq.Expressions;
-using Volo.Abp.Authorization;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Authorization;
@@ -11,7 +10,6 @@ using Microsoft.AspNetCore.Mvc;
 using Volo.Abp;
 using QuaviNia.TaldeTia.AIStudy.Test.Manager;
 using QuaviNia.TaldeTia.Site.Exceptions;
-using QuaviNia.TaldeTia.AI.AI;
 using QuaviNia.TaldeTia.AI;
 
 namespace QuaviNia.TaldeTia.AIStudy.Test

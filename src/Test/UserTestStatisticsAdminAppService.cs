@@ -2,13 +2,10 @@ using QuaviNia.TaldeTia.AIStudy.Test.Admin.Dtos;
 using System;
 using System.Threading.Tasks;
 using Volo.Abp.Application.Dtos;
-using Volo.Abp.Content;
 using System.Collections.Generic;
 using Volo.Abp;
-using Z = QuaviNia.TaldeTia.Common.Common.Extensions.Z;
 using System.Linq;
 using Volo.Abp.ObjectMapping;
-using QuaviNia.TaldeTia.Common.Common.VerificationUtil;
 
 namespace QuaviNia.TaldeTia.AIStudy.Test
 {

@@ -1,10 +1,7 @@
 using Volo.Abp.Application.Dtos;
 using Volo.Abp;
-using Z = QuaviNia.TaldeTia.Common.Common.Extensions.Z;
 using QuaviNia.TaldeTia.AIStudy.Test.Dtos;
 using Volo.Abp.ObjectMapping;
-using QuaviNia.TaldeTia.Common.Common.VerificationUtil;
-using QuaviNia.TaldeTia.AIStudy.Test.Permissions;
 using AutoMapper.Execution;
 
 namespace QuaviNia.TaldeTia.AIStudy.Test

@@ -3,12 +3,10 @@ using QuaviNia.TaldeTia.AIStudy.Test.Store.Dtos;
 using Volo.Abp.Application.Dtos;
 using System.Collections.Generic;
 using Volo.Abp;
-using Z = QuaviNia.TaldeTia.Common.Common.Extensions.Z;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.ObjectMapping;
 using System.Linq;
 using System.Threading.Tasks;
-using QuaviNia.TaldeTia.Common.Common.VerificationUtil;
 
 namespace QuaviNia.TaldeTia.AIStudy.Test
 {

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Linq;
 using Volo.Abp.Application.Services;
 using System.Linq.Expressions;
-using Volo.Abp.Authorization;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Authorization;
@@ -14,8 +13,6 @@ using Volo.Abp;
 using QuaviNia.TaldeTia.AIStudy.Test.Admin.Dtos;
 using QuaviNia.TaldeTia.AIStudy.Test.Manager;
 using QuaviNia.TaldeTia.Site.Exceptions;
-using QuaviNia.TaldeTia.AI.AI;
-using RegisterService.Provider;
 
 namespace QuaviNia.TaldeTia.AIStudy.Test
 {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Linq;
 using Volo.Abp.Application.Services;
 using System.Linq.Expressions;
-using Volo.Abp.Authorization;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Authorization;
@@ -15,8 +14,6 @@ using Volo.Abp;
 using QuaviNia.TaldeTia.AIStudy.Test.App.Dtos;
 using QuaviNia.TaldeTia.AIStudy.Test.Manager;
 using QuaviNia.TaldeTia.Site.Exceptions;
-using QuaviNia.TaldeTia.AI.AI;
-using RegisterService.Provider;
 using QuaviNia.TaldeTia.AIStudy.Test.Interface;
 using QuaviNia.TaldeTia.Site.Site;
 
@@ -134,7 +131,7 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
 
                 if (categories != null && categories.Any())
                 {
-                    var latestCategoryStatistics = await _userTestCategoryStatisticsAppService.GetStatisticsLatestByUserIdAsync(input.UserId.Value, input.ChannelId).ConfigureAwait(false);
+                    var latestCategoryStatistics = await _userTestCategoryStatisticsAppService.GetCategoryLatestByUserIdAsync(input.UserId.Value).ConfigureAwait(false);
                     if (dtos != null && dtos.Any())
                     {
                         foreach (var x in dtos)

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Linq;
 using Volo.Abp.Application.Services;
 using System.Linq.Expressions;
-using Volo.Abp.Authorization;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Authorization;
@@ -14,13 +13,8 @@ using Volo.Abp;
 using QuaviNia.TaldeTia.AIStudy.Test.Store.Dtos;
 using QuaviNia.TaldeTia.AIStudy.Test.Manager;
 using QuaviNia.TaldeTia.Site.Exceptions;
-using QuaviNia.TaldeTia.AI.AI;
-using RegisterService.Provider;
-using Volo.Abp.EventBus.Local;
-using QuaviNia.TaldeTia.AIStudy.Test.Event;
 using QuaviNia.TaldeTia.AIStudy.Enum;
 using QuaviNia.TaldeTia.AIStudy.Test.Interface;
-using QuaviNia.TaldeTia.AIStudy.Enum.TencentTranscribe;
 using QuaviNia.TaldeTia.Store.Store;
 
 namespace QuaviNia.TaldeTia.AIStudy.Test

@@ -1,0 +1,7 @@
+using Volo.Abp.Modularity;
+
+namespace QuaviNia.TaldeTia.AI;
+
+public class AIApplicationModule : AbpModule
+{
+}

@@ -1,0 +1,7 @@
+using Volo.Abp.Modularity;
+
+namespace QuaviNia.TaldeTia.UserRelation;
+
+public class UserRelationApplicationModule : AbpModule
+{
+}

@@ -1,0 +1,7 @@
+// Stand-in for Volo.Abp.Users: the signed-in user.
+namespace Volo.Abp.Users;
+
+public interface ICurrentUser
+{
+    Guid? Id { get; }
+}
