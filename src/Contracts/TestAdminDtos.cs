@@ -54,8 +54,8 @@ public class EvaluateTestsPageResponseDto
     public TestType Type { get; set; }
     public int TimeLimit { get; set; }
     public bool IsCompulsory { get; set; }
-    public Guid TestId { get; set; }
-    public int ShowType { get; set; }
+    public Guid? TestId { get; set; }
+    public int? ShowType { get; set; }
     public Guid? TenantId { get; set; }
     public List<Guid> CategoryIds { get; set; }
     public List<AnswerTestCategoryDto> Categories { get; set; }

@@ -109,7 +109,7 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
             var queryableTestShows = await _testsShowsRepository.GetQueryableAsync().ConfigureAwait(false);
 
             // This is a left join, so tests without a display row are still listed. For those
-            // tests, TestId and ShowType come from a missing row and end up null or default.
+            // tests, TestId and ShowType come from a missing row and are null.
             var queryJoinTestsAndTestsShow = await Task.FromResult(from a in queryableTests
                                                                    join b in queryableTestShows on a.Id equals b.TestId into tb
                                                                    from b1 in tb.DefaultIfEmpty()
@@ -124,8 +124,8 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
                                                                        Type = a.Type,
                                                                        TimeLimit = a.TimeLimit,
                                                                        IsCompulsory = a.IsCompulsory,
-                                                                       TestId = b1.TestId,
-                                                                       ShowType = b1.ShowType,
+                                                                       TestId = (Guid?)b1.TestId,
+                                                                       ShowType = (int?)b1.ShowType,
                                                                        TenantId = a.TenantId,
                                                                    }).ConfigureAwait(false);
 
