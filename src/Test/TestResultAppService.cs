@@ -36,7 +36,7 @@ public class TestResultAppService : AIStudyAppService, ITestResultAppService
             throw new DataNotExistsErrorException(nameof(input.Id));
         }
 
-        var testResult = await _testResultManager.CreateAsync(input.Id, CurrentUser.Id!.Value
+        var testResult = await _testResultManager.CreateAsync(userTest.TestId, CurrentUser.Id!.Value
             , JsonHelper.SerializeObject(input.Result)).ConfigureAwait(false);
 
         testResult = await _testResultRepository.InsertAsync(testResult).ConfigureAwait(false);
