@@ -220,6 +220,9 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
             {
                 return result;
             }
+            // The answer is complete; it is right when each answer item matches its group, in order.
+            result.IsQuestionComplate = true;
+            result.IsRight = AreListsEqualInOrder(currentQuestionAnswer.AnswerItems.Select(x => new List<Guid> { x }).ToList(), currentQuestionAnswers);
             return result;
         }
 

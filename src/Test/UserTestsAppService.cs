@@ -105,6 +105,8 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
                 QuestionDesc = x.Tests.QuestionDesc,
                 Banner = x.Tests.Banner,
                 Type2 = x.Tests.Type,
+                QuestionShowType = x.Tests.QuestionShowType,
+                CompleteType = x.Tests.CompleteType,
                 VersionType = x.Tests.VersionType
 
             }).ToList();
