@@ -1,4 +1,7 @@
 using System.Net;
+using Microsoft.Extensions.DependencyInjection;
+using QuaviNia.TaldeTia.AIStudy;
+using Volo.Abp.Application.Services;
 
 namespace AIStudy.Tests;
 
@@ -16,5 +19,15 @@ public class HostTests(HostFixture host)
         Assert.Equal("Show", read.GetProperty("title").GetString());
         Assert.Equal("red", read.GetProperty("config").GetProperty("color").GetString());
         await host.ErrorAsync(HttpStatusCode.NotFound, "Site:DataNotExists", HttpMethod.Post, $"api/app/test-shows-admin/select/{Guid.NewGuid()}");
+    }
+
+    [Fact]
+    public void Every_application_service_resolves_with_its_dependencies()
+    {
+        using var scope = host.Services.CreateScope();
+        foreach (var type in typeof(AIStudyApplicationModule).Assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract && typeof(IApplicationService).IsAssignableFrom(t)))
+        {
+            Assert.NotNull(((ApplicationService)scope.ServiceProvider.GetRequiredService(type)).LazyServiceProvider);
+        }
     }
 }
