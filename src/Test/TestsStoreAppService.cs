@@ -185,7 +185,7 @@ public class TestsStoreAppService : AIStudyAppService, ITestsStoreAppService
                             }).ConfigureAwait(false);
                             if (uploadedFile != null)
                             {
-                                audio = uploadedFile.FileServerUrl;
+                                audio = uploadedFile.FileServerUrl + uploadedFile.FileName;
                             }
                         }
                     }

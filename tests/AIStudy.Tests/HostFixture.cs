@@ -18,6 +18,8 @@ public class HostFixture : WebApplicationFactory<Program>
     {
         builder.UseSetting("ConnectionStrings:Default", $"Data Source={Path.Combine(Folder, "test.db")}");
         builder.UseSetting("FileServer:Folder", Path.Combine(Folder, "uploads"));
+        // The stand-in for Baidu's speech cloud, on any free port.
+        builder.UseSetting("BaiduSpeech:Url", "http://127.0.0.1:0");
     }
 
     /// <summary>
