@@ -99,10 +99,10 @@ public async Task<PagedResultDto<UserTestStatisticsPageResponseDto>> GetPageAsyn
         // Ids of tests that appear in the filtered join; duplicates do not matter because the set
         // is only used in Contains.
         var can = q.Select(a=> a.can.w.Id);
-        // Counts store-test rows whose Id is in that set, so it follows the same store filter as
+        // Counts store-test rows whose TestId is in that set, following the same store filter as
         // the ranking. This is the denominator for every row, e.g. 5 tests by a user against 20
         // gives 0.25.
-        var totalCount = query3.Where(w=>can.Contains(w.Id)).LongCount();
+        var totalCount = query3.Where(w=>can.Contains(w.TestId)).LongCount();
         // 4. 排序
         var sortedQuery = gr.OrderByDescending(g => g.GuessCount);
 
