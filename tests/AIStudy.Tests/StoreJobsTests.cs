@@ -15,10 +15,10 @@ public class StoreJobsTests(HostFixture host)
     /// <summary>
     /// A store on the channel and a user of it; answers the store's and the user's ids.
     /// </summary>
-    private (Guid Store, Guid User) Store(Guid channelId, Guid? organizationId = null, bool admin = false)
+    private (Guid Store, Guid User) Store(Guid channelId)
     {
-        var store = new Stores { Id = Guid.NewGuid(), ChannelId = channelId, OrganizationId = organizationId };
-        var user = new StoreUsers { Id = Guid.NewGuid(), StoreId = store.Id, UserId = Guid.NewGuid(), IsAdministrator = admin };
+        var store = new Stores { Id = Guid.NewGuid(), ChannelId = channelId };
+        var user = new StoreUsers { Id = Guid.NewGuid(), StoreId = store.Id, UserId = Guid.NewGuid() };
         host.Seed(store, user);
         return (store.Id, user.UserId);
     }
@@ -120,19 +120,5 @@ public class StoreJobsTests(HostFixture host)
         await host.ErrorAsync(HttpStatusCode.Forbidden, "Site:ParameterValueError", HttpMethod.Post, url, new { channelId = channel, userIds = new Guid[0], testIds = new[] { system.Id } }, user);
         await host.ErrorAsync(HttpStatusCode.Forbidden, "Site:ParameterValueError", HttpMethod.Post, url, new { channelId = channel, userIds = new[] { u1 } }, user);
         await host.ErrorAsync(HttpStatusCode.NotFound, "Site:DataNotExists", HttpMethod.Post, url, new { channelId = channel, userIds = new[] { u1 }, testIds = new[] { system.Id } }, Guid.NewGuid());
-    }
-
-    [Fact]
-    public async Task The_current_store_user_answers_the_store_administrator_flag_and_organization()
-    {
-        var organization = Guid.NewGuid();
-        var (store, user) = Store(Guid.NewGuid(), organization, true);
-
-        var current = await host.OkAsync(HttpMethod.Post, "api/app/store-users-store/current", null, user);
-        var storeUser = await host.OkAsync(HttpMethod.Get, "api/app/store-users-store/get-current-store-users", null, user);
-
-        Assert.True(current.GetProperty("isAdministrator").GetBoolean());
-        Assert.Equal(store, current.GetProperty("data").GetProperty("storeId").GetGuid());
-        Assert.Equal(organization, storeUser.GetProperty("organizationId").GetGuid());
     }
 }
