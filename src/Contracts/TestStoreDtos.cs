@@ -3,11 +3,7 @@ using QuaviNia.TaldeTia.AIStudy.Test.Dtos;
 
 namespace QuaviNia.TaldeTia.AIStudy.Test.Store.Dtos;
 
-public class TestCategoriesCreateDto
-{
-    public Guid TestId { get; set; }
-    public List<Guid> CategoryIds { get; set; } = new();
-}
+public class TestCategoriesCreateDto : Admin.Dtos.TestCategoriesCreateDto { }
 
 public class UserTestsCreateDto
 {
@@ -23,29 +19,11 @@ public class TestResultPageRequestDto : PagedAndSortedResultRequestDto
     public DateTime? EndTime { get; set; }
 }
 
-public class TestResultPageResponseDto
-{
-    public Guid Id { get; set; }
-    public Guid UserId { get; set; }
-    public string UserName { get; set; }
-    public string TestName { get; set; }
-    public DateTime CreateTime { get; set; }
-}
+public class TestResultPageResponseDto : Admin.Dtos.TestResultPageResponseDto { }
 
-public class UserTestStatisticsPageRequestDto
-{
-    public int CurrentPage { get; set; } = 1;
-    public int MaxResultCount { get; set; }
-}
+public class UserTestStatisticsPageRequestDto : Admin.Dtos.UserTestStatisticsPageRequestDto { }
 
-public class UserTestStatisticsPageResponseDto
-{
-    public Guid UserId { get; set; }
-    public string UserName { get; set; }
-    public int SimulateCount { get; set; }
-    public long TotalAnswered { get; set; }
-    public decimal FinishPer { get; set; }
-}
+public class UserTestStatisticsPageResponseDto : Admin.Dtos.UserTestStatisticsPageResponseDto { }
 
 public class TestsDto
 {
