@@ -28,6 +28,6 @@ public class PageRequestDto
 
     public int GetSkipCount()
     {
-        return Math.Max(CurrentPage - 1, 0) * PageSize;
+        return (CurrentPage - 1) * PageSize;
     }
 }

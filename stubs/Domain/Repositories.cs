@@ -2,7 +2,6 @@
 // members that the services call, and the domain service base.
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.EntityFrameworkCore.Query;
 using Volo.Abp.DependencyInjection;
 
 namespace Volo.Abp.Domain.Repositories
@@ -34,9 +33,7 @@ namespace Volo.Abp.Domain.Repositories
     {
         public static Task<List<T>> ToListAsync<T>(this IQueryable<T> query)
         {
-            return query.Provider is IAsyncQueryProvider
-                ? EntityFrameworkQueryableExtensions.ToListAsync(query)
-                : Task.FromResult(query.ToList());
+            return EntityFrameworkQueryableExtensions.ToListAsync(query);
         }
     }
 }
