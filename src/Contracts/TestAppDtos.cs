@@ -1,6 +1,5 @@
 using QuaviNia.TaldeTia.AIStudy.Enum;
 using QuaviNia.TaldeTia.AIStudy.Test.Dtos;
-using QuaviNia.TaldeTia.Site.Common;
 
 namespace QuaviNia.TaldeTia.AIStudy.Test.App.Dtos;
 
@@ -33,12 +32,7 @@ public class CheckAnswerResponseDtoQuestion
     public QuestionPromptsDto Prompt { get; set; }
 }
 
-public class UserTestsPageRequestDto : PageRequestDto
-{
-    public Guid ChannelId { get; set; }
-    public Guid? UserId { get; set; }
-    public bool? IsTested { get; set; }
-}
+public class UserTestsPageRequestDto : Admin.Dtos.UserTestsPageRequestDto { }
 
 /// <summary>
 /// A user test with its test's fields, items, questions and level statistic.
