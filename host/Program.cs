@@ -1,4 +1,5 @@
 using AbpStubs.Speech;
+using Microsoft.Extensions.FileProviders;
 using QuaviNia.TaldeTia.AIStudy.Host;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -7,6 +8,12 @@ var application = builder.Services.AddApplication<AIStudyHostModule>();
 builder.Services.AddHostedService<BaiduSpeechStandIn>();
 var app = builder.Build();
 application.Initialize(app.Services);
+// The file server stand-in hands the uploaded files back at the path of FileServer:Url.
+app.UseStaticFiles(new StaticFileOptions
+{
+    FileProvider = new PhysicalFileProvider(Directory.CreateDirectory(app.Configuration["FileServer:Folder"]).FullName),
+    RequestPath = new Uri(app.Configuration["FileServer:Url"]).AbsolutePath.TrimEnd('/')
+});
 app.MapControllers();
 app.Run();
 

@@ -102,7 +102,7 @@ public class TestResultStoreAppService : AIStudyAppService, ITestResultStoreAppS
                     x.UserName = item.Name;
                 }
             });
-            result.TotalCount = count;
+            result.TotalCount = queryable3.Where(x => testIds.Contains(x.a.TestId)).LongCount();
             result.Items = items;
 
         }

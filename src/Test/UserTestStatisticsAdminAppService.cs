@@ -71,7 +71,7 @@ public async Task<PagedResultDto<UserTestStatisticsPageResponseDto>> GetPageAsyn
         // 1. 构建基础查询
         var page = new PagedAndSortedResultRequestDto
 				{
-					SkipCount = (input.CurrentPage -1) * input.MaxResultCount,
+					SkipCount = (input.CurrentPage -1) * (input.MaxResultCount == 0 ? 20 : input.MaxResultCount),
 					MaxResultCount = input.MaxResultCount == 0 ? 20 : input.MaxResultCount,
 				};
 

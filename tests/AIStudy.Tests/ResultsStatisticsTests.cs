@@ -72,6 +72,7 @@ public class ResultsStatisticsTests(HostFixture host)
         var every = await GetAsync("test-result-store/get-page?keyword=" + name, other);
 
         Assert.Equal([name + "S"], Of(storeOnly, "testName"));
+        Assert.Equal(1, Total(storeOnly));
         Assert.Equal(["Ann"], Of(storeOnly, "userName"));
         Assert.Equal(3, Total(every));
         Assert.Equal([name + "P", name + "P", name + "S"], Of(every, "testName"));
@@ -132,6 +133,7 @@ public class ResultsStatisticsTests(HostFixture host)
         }
 
         var page = await GetAsync("user-test-statistics-admin/get-page?maxResultCount=10000");
+        var pageTwo = await GetAsync("user-test-statistics-admin/get-page?currentPage=2");
 
         var practices = host.Query(db => db.UserTests.LongCount(x => x.TestType == "practice"));
         Assert.Equal("Ann", Row(page, ann).GetProperty("userName").GetString());
@@ -139,6 +141,7 @@ public class ResultsStatisticsTests(HostFixture host)
         Assert.Equal(1, Row(page, bob).GetProperty("simulateCount").GetInt32());
         Assert.Equal(practices, Row(page, bob).GetProperty("totalAnswered").GetInt64());
         Assert.Equal(2m / practices, Row(page, ann).GetProperty("finishPer").GetDecimal());
+        Assert.Equal(Of(page, "userId").Skip(20).Take(20), Of(pageTwo, "userId"));
     }
 
     [Fact]
@@ -156,10 +159,12 @@ public class ResultsStatisticsTests(HostFixture host)
 
         var own = await GetAsync("user-test-statistics-store/get-page?maxResultCount=10000", clerk);
         var every = await GetAsync("user-test-statistics-store/get-page?maxResultCount=10000", admin);
+        var pageTwo = await GetAsync("user-test-statistics-store/get-page?currentPage=2", clerk);
 
         Assert.Equal(2, Total(own));
         Assert.Equal([ann.ToString(), bob.ToString()], Of(own, "userId"));
         Assert.Equal(["1", "0.5"], Of(own, "finishPer"));
         Assert.Equal(2, Row(every, bob).GetProperty("simulateCount").GetInt32());
+        Assert.Empty(Of(pageTwo, "userId"));
     }
 }

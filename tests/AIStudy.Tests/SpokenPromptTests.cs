@@ -27,11 +27,12 @@ public class SpokenPromptTests(HostFixture host)
     /// The spoken prompt's Audio is the uploaded file's URL, the file holding the stand-in's audio
     /// of its text; the other prompt keeps an empty Audio.
     /// </summary>
-    private void AssertSpoken(JsonElement prompts, string text)
+    private async Task AssertSpokenAsync(JsonElement prompts, string text)
     {
         var audio = prompts[0].GetProperty("audio").GetString();
         Assert.StartsWith(FileServerUrl + "Audios/", audio);
-        Assert.Equal(text, File.ReadAllText(Path.Combine(host.Folder, "uploads", audio[FileServerUrl.Length..])));
+        // The file server hands the file back at its URL.
+        Assert.Equal(text, await host.CreateClient().GetStringAsync(new Uri(audio).AbsolutePath));
         Assert.Equal("", prompts[1].GetProperty("audio").GetString());
     }
 
@@ -44,12 +45,12 @@ public class SpokenPromptTests(HostFixture host)
 
         var created = await host.OkAsync(HttpMethod.Post, "api/app/questions-admin/insert",
             new { testId = test.Id, title = "Q", timbre = new { id = timbre, speedOfSpeech = -1, volume = 5 }, prompts = Prompts("hello"), successPrompts = new[] { new { text = "well done", isAudio = true } } });
-        AssertSpoken(created.GetProperty("prompts"), "hello");
+        await AssertSpokenAsync(created.GetProperty("prompts"), "hello");
         Assert.EndsWith(".mp3", created.GetProperty("successPrompts")[0].GetProperty("audio").GetString());
 
         var updated = await host.OkAsync(HttpMethod.Put, $"api/app/questions-admin/update/{created.GetProperty("id")}",
             new { title = "Q", timbre = new { id = timbre }, prompts = Prompts("hello again") });
-        AssertSpoken(updated.GetProperty("prompts"), "hello again");
+        await AssertSpokenAsync(updated.GetProperty("prompts"), "hello again");
 
         await host.ErrorAsync(HttpStatusCode.NotFound, "Site:DataNotExists", HttpMethod.Post, "api/app/questions-admin/insert",
             new { testId = test.Id, title = "Q", timbre = new { id = Guid.NewGuid() }, prompts = Prompts("lost") });
@@ -68,11 +69,11 @@ public class SpokenPromptTests(HostFixture host)
 
         var created = await host.OkAsync(HttpMethod.Post, "api/app/tests-store/insert",
             new { channelId = channel, title = "T", timbre = new { id = timbre, speedOfSpeech = 5, volume = -1 }, prompts = Prompts("welcome") }, user);
-        AssertSpoken(created.GetProperty("prompts"), "welcome");
+        await AssertSpokenAsync(created.GetProperty("prompts"), "welcome");
 
         var updated = await host.OkAsync(HttpMethod.Put, $"api/app/tests-store/update/{created.GetProperty("id")}",
             new { channelId = channel, title = "T", timbre = new { id = timbre }, prompts = Prompts("welcome back") }, user);
-        AssertSpoken(updated.GetProperty("prompts"), "welcome back");
+        await AssertSpokenAsync(updated.GetProperty("prompts"), "welcome back");
 
         await host.ErrorAsync(HttpStatusCode.NotFound, "Site:DataNotExists", HttpMethod.Post, "api/app/tests-store/insert",
             new { channelId = channel, title = "T", timbre = new { id = Guid.NewGuid() }, prompts = Prompts("lost") }, user);
