@@ -196,13 +196,33 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
                     {
                         continue;
                     }
-                    // File-backed prompts in Insert keep only text and URL. An empty text falls
-                    // back to the file's title, and the URL always comes from the file, not from
-                    // the input.
+                    string fileAudio = string.Empty;
+                    //在做文本转语音
+                    if (prompt.IsAudio && !string.IsNullOrEmpty(prompt.Text) && client is not null)
+                    {
+                        var result = client.Synthesis(prompt.Text, option);
+                        if (result.ErrorCode == 0)
+                        {
+                            string filePath = $"Audios/{datePath}/{Guid.NewGuid()}.{fileExt}";
+                            UploadFileResponse uploadedFile = await _fileServersAdminAppService.UploadFileByte(new UploadFileByteRequest()
+                            {
+                                Data = result.Data,
+                                FilePath = filePath
+                            }).ConfigureAwait(false);
+                            if (uploadedFile is not null)
+                            {
+                                fileAudio = uploadedFile.FileServerUrl + uploadedFile.FileName;
+                            }
+                        }
+                    }
+                    // An empty text falls back to the file's title, and the URL always comes from
+                    // the file, not from the input.
                     prompts.Add(new QuestionPromptsDto()
                     {
                         Text = string.IsNullOrEmpty(prompt.Text) ? file.Title : prompt.Text,
-                        Url = file.Url
+                        Url = file.Url,
+                        Audio = fileAudio,
+                        IsAudio = prompt.IsAudio
                     });
                 }
             }
@@ -407,8 +427,6 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
                             }
                         }
                     }
-                    // Here file-backed prompts keep their audio and IsAudio, while Insert stores
-                    // only text and URL for them.
                     prompts.Add(new QuestionPromptsDto()
                     {
                         Text = string.IsNullOrEmpty(prompt.Text) ? file.Title : prompt.Text,
@@ -547,7 +565,7 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
             // matches across all pages.
             long totalCount = questions.Count();
             //执行查询
-            List<Questions> questionsList = questions.PageBy(input2).ToList();
+            List<Questions> questionsList = questions.OrderByDescending(x => x.Sort).ThenByDescending(x => x.CreationTime).PageBy(input2).ToList();
             List<QuestionsPageResponseDto> responseDtos = ObjectMapper.Map<List<Questions>, List<QuestionsPageResponseDto>>(questionsList);
             pagedResultDto = new PagedResultDto<QuestionsPageResponseDto>(totalCount, responseDtos);
             return pagedResultDto;

@@ -315,8 +315,8 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
 
             var dto = new PagedResultDto<TestItemsPageResponseDto>();
 
-            // The page request carries only size and skip, with no sorting field. The resulting
-            // order is whatever PageBy and the underlying query produce.
+            // The page request carries only size and skip, with no sorting field. Items are paged
+            // by Sort, highest first, then newest first.
             var pagedResultRequestDto = new PagedAndSortedResultRequestDto
             {
                 MaxResultCount = input.PageSize,
@@ -336,7 +336,7 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
             // The total count is taken after filtering but before paging, so it counts all
             // matching items rather than just this page.
             var queryCount = queryable.Count();
-            var listDto = queryable.PageBy(pagedResultRequestDto).ToList();
+            var listDto = queryable.OrderByDescending(x => x.Sort).ThenByDescending(x => x.CreationTime).PageBy(pagedResultRequestDto).ToList();
             var tsModels = ObjectMapper.Map<List<TestItems>, List<TestItemsPageResponseDto>>(listDto);
 
             dto = new PagedResultDto<TestItemsPageResponseDto>(queryCount, tsModels);

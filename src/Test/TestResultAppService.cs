@@ -29,7 +29,7 @@ public class TestResultAppService : AIStudyAppService, ITestResultAppService
             throw new ParameterValueErrorException(nameof(input.Result));
         }
 
-        var userTest = await _userTestsRepository.FirstOrDefaultAsync(x => x.Id == input.Id).ConfigureAwait(false);
+        var userTest = await _userTestsRepository.FirstOrDefaultAsync(x => x.Id == input.Id && x.UserId == CurrentUser.Id).ConfigureAwait(false);
 
         if (userTest == null)
         {

@@ -39,7 +39,7 @@ public class TestResultStoreAppService : AIStudyAppService, ITestResultStoreAppS
         if (currentUser.OrganizationId != null)
         {
             var queryable1 = await _storeTestsRepository.GetQueryableAsync().ConfigureAwait(false);
-            var testIds = queryable1.Select(x => x.TestId).ToList();
+            var testIds = queryable1.Where(x => x.StoreId == currentUser.Store.Id).Select(x => x.TestId).ToList();
             var resultQuery = await _testResultRepository.GetQueryableAsync().ConfigureAwait(false);
             userIds = resultQuery.Where(x => testIds.Contains(x.TestId)).Select(x => x.UserId).Distinct().ToList();
         }
@@ -70,7 +70,7 @@ public class TestResultStoreAppService : AIStudyAppService, ITestResultStoreAppS
         if (currentUser.OrganizationId != null)
         {
             var queryable1 = await _storeTestsRepository.GetQueryableAsync().ConfigureAwait(false);
-            var testIds = queryable1.Select(x => x.TestId).ToList();
+            var testIds = queryable1.Where(x => x.StoreId == currentUser.Store.Id).Select(x => x.TestId).ToList();
             queryable = await _testResultRepository.GetQueryableAsync().ConfigureAwait(false);
             queryable2 = await _testsRepository.GetQueryableAsync().ConfigureAwait(false);
             var items = queryable.Where(x => testIds.Contains(x.TestId)).Join(queryable2, x => x.TestId, x => x.Id, (a, b) => new { a, b })

@@ -93,9 +93,9 @@ public async Task<PagedResultDto<UserTestStatisticsPageResponseDto>> GetPageAsyn
             UserId = g.Key,
             GuessCount = g.Count()
         });// 按用户ID分组
-        // This denominator counts practice user tests instead, while the numerator above excludes
-        // them. For example, 3 counted records against a total of 12 gives a ratio of 0.25.
-        var totalCount = query1.Join(query2,c => c.Id, q => q.TestId, (c,q) => new { c, q }).Where(t => t.q.TestType == "practice").LongCount();
+        // The denominator counts non-practice user tests, the same ones the numerator above counts
+        // records on. For example, 3 counted records against a total of 12 gives a ratio of 0.25.
+        var totalCount = query1.Join(query2,c => c.Id, q => q.TestId, (c,q) => new { c, q }).Where(t => t.q.TestType != "practice").LongCount();
 
 
 
@@ -131,7 +131,7 @@ public async Task<PagedResultDto<UserTestStatisticsPageResponseDto>> GetPageAsyn
 
         // 6. 返回结果
         return new PagedResultDto<UserTestStatisticsPageResponseDto>(
-            (int)totalCount,
+            gr.Count(),
             items
         );
     }

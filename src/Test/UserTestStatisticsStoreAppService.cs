@@ -140,7 +140,7 @@ public async Task<PagedResultDto<UserTestStatisticsPageResponseDto>> GetPageAsyn
 
         // 7. 返回结果
         return new PagedResultDto<UserTestStatisticsPageResponseDto>(
-            (int)totalCount,
+            gr.Count(),
             items
         );
     }

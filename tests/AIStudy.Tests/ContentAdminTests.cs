@@ -62,7 +62,7 @@ public class ContentAdminTests(HostFixture host)
         var test = Test();
         var (apple, _) = TwoFiles();
         var id = (await host.OkAsync(Post, Q + "insert", new { testId = test, title = "Old" })).GetProperty("id");
-        await host.OkAsync(Post, Q + "insert", new { testId = test, title = "Other" });
+        await host.OkAsync(Post, Q + "insert", new { testId = test, title = "Other", sort = 1 });
 
         // Unlike insert, update keeps an audio prompt without a timbre, with no audio.
         var updated = await host.OkAsync(Put, Q + "update/" + id, new { title = "New one", status = 1, prompts = new object[] { new { id = apple }, new { text = "said", isAudio = true } } });
@@ -70,6 +70,7 @@ public class ContentAdminTests(HostFixture host)
         Assert.True(updated.GetProperty("prompts")[1].GetProperty("isAudio").GetBoolean());
         Assert.Equal("1:New one", Titles(await host.OkAsync(Get, Q + $"get-page?testId={test}&status=1")));
         Assert.Equal("1:Other", Titles(await host.OkAsync(Get, Q + $"get-page?testId={test}&keyword=%20Oth%20")));
+        Assert.Equal("2:Other,New one", Titles(await host.OkAsync(Get, Q + $"get-page?testId={test}")));
         Assert.Matches("^2:[^,]+$", Titles(await host.OkAsync(Get, Q + $"get-page?testId={test}&pageSize=1&currentPage=2")));
 
         await host.OkAsync(Delete, Q + "delete/" + id);
@@ -109,13 +110,14 @@ public class ContentAdminTests(HostFixture host)
             testId = test, title = "Red apple", status = 1, config = new { size = 2 },
             image = new { id = apple, url = "x" }, video = new { url = "v/1" }, audio = new { id = pear }
         });
-        await host.OkAsync(Post, I + "insert", new { testId = test, title = "Green pear" });
+        await host.OkAsync(Post, I + "insert", new { testId = test, title = "Green pear", sort = 1 });
         var id = red.GetProperty("id");
 
         var read = await host.OkAsync(Post, I + "select/" + id);
         Assert.Equal("f/apple v/1 f/pear 2", $"{read.GetProperty("image")} {read.GetProperty("video")} {read.GetProperty("audio")} {read.GetProperty("config").GetProperty("size")}");
         Assert.Equal("1:Green pear", Titles(await host.OkAsync(Get, I + $"get-page?testId={test}&status=0")));
         Assert.Equal("1:Red apple", Titles(await host.OkAsync(Get, I + $"get-page?testId={test}&keyword=apple")));
+        Assert.Equal("2:Green pear,Red apple", Titles(await host.OkAsync(Get, I + "get-page?testId=" + test)));
 
         // Update recomputes every link; omitted media are cleared.
         var updated = await host.OkAsync(Put, I + "update/" + id, new { title = "Apple 2", image = new { url = "i/2" }, audio = new { id = apple } });

@@ -74,8 +74,11 @@ public class LearnerTests(HostFixture host)
         host.Seed(new TestsEntity { Id = testId, ChannelId = Guid.NewGuid(), Name = "Quiz", UserId = user, OrganizationId = organization });
         var userTest = await host.OkAsync(HttpMethod.Post, "api/app/user-tests-admin/insert", new { userId = user, testId });
         var id = userTest.GetProperty("id").GetGuid();
+        var answer = new { id, result = new[] { new { id = Guid.NewGuid(), answerItems = new[] { Guid.NewGuid() } } } };
+        // Another user cannot answer this user's test.
+        await host.ErrorAsync(HttpStatusCode.NotFound, "Site:DataNotExists", HttpMethod.Post, "api/app/test-result/insert", answer, Guid.NewGuid());
 
-        await host.OkAsync(HttpMethod.Post, "api/app/test-result/insert", new { id, result = new[] { new { id = Guid.NewGuid(), answerItems = new[] { Guid.NewGuid() } } } }, user);
+        await host.OkAsync(HttpMethod.Post, "api/app/test-result/insert", answer, user);
 
         Assert.True((await host.OkAsync(HttpMethod.Post, $"api/app/user-tests-admin/select/{id}")).GetProperty("isTested").GetBoolean());
         var page = await host.OkAsync(HttpMethod.Get, $"api/app/test-result-admin/get-page?currentUser.organizationId={organization}");

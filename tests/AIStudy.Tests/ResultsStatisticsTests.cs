@@ -65,7 +65,7 @@ public class ResultsStatisticsTests(HostFixture host)
         Test storeTest = NewTest(name + "S", ann), systemTest = NewTest(name + "P", bob);
         host.Seed(storeTest, systemTest, User(ann, "Ann"), new Stores { Id = store, OrganizationId = NewId() }, new Stores { Id = plain },
             new StoreUsers { Id = NewId(), StoreId = store, UserId = clerk }, new StoreUsers { Id = NewId(), StoreId = plain, UserId = other },
-            new StoreTests { Id = NewId(), TestId = storeTest.Id, StoreId = store },
+            new StoreTests { Id = NewId(), TestId = storeTest.Id, StoreId = store }, new StoreTests { Id = NewId(), TestId = systemTest.Id, StoreId = plain },
             Result(storeTest, ann, "2024-02-01"), Result(systemTest, ann, "2024-02-02"), Result(systemTest, bob, "2024-02-03"));
 
         var storeOnly = await GetAsync("test-result-store/get-page?keyword=" + name, clerk);
@@ -121,7 +121,7 @@ public class ResultsStatisticsTests(HostFixture host)
     }
 
     [Fact]
-    public async Task Admin_ranking_counts_non_practice_statistics_against_practice_user_tests()
+    public async Task Admin_ranking_counts_non_practice_statistics_against_non_practice_user_tests()
     {
         Guid ann = NewId(), bob = NewId();
         var test = NewTest("Rank", ann);
@@ -135,24 +135,25 @@ public class ResultsStatisticsTests(HostFixture host)
         var page = await GetAsync("user-test-statistics-admin/get-page?maxResultCount=10000");
         var pageTwo = await GetAsync("user-test-statistics-admin/get-page?currentPage=2");
 
-        var practices = host.Query(db => db.UserTests.LongCount(x => x.TestType == "practice"));
+        var userTests = host.Query(db => db.UserTests.LongCount(x => x.TestType != "practice" && db.Tests.Any(t => t.Id == x.TestId)));
         Assert.Equal("Ann", Row(page, ann).GetProperty("userName").GetString());
         Assert.Equal(2, Row(page, ann).GetProperty("simulateCount").GetInt32());
         Assert.Equal(1, Row(page, bob).GetProperty("simulateCount").GetInt32());
-        Assert.Equal(practices, Row(page, bob).GetProperty("totalAnswered").GetInt64());
-        Assert.Equal(2m / practices, Row(page, ann).GetProperty("finishPer").GetDecimal());
+        Assert.Equal(userTests, Row(page, bob).GetProperty("totalAnswered").GetInt64());
+        Assert.Equal(2m / userTests, Row(page, ann).GetProperty("finishPer").GetDecimal());
+        Assert.Equal(page.GetProperty("items").GetArrayLength(), Total(page));
         Assert.Equal(Of(page, "userId").Skip(20).Take(20), Of(pageTwo, "userId"));
     }
 
     [Fact]
     public async Task Store_ranking_keeps_to_the_callers_store_tests_unless_administrator()
     {
-        Guid ann = NewId(), bob = NewId(), store = NewId(), clerk = NewId(), admin = NewId();
+        Guid ann = NewId(), bob = NewId(), cid = NewId(), store = NewId(), clerk = NewId(), admin = NewId();
         Test first = NewTest("A", ann, storeId: store), second = NewTest("B", ann, storeId: store), elsewhere = NewTest("C", ann, storeId: NewId());
         host.Seed(first, second, elsewhere, new Stores { Id = store },
             new StoreUsers { Id = NewId(), StoreId = store, UserId = clerk }, new StoreUsers { Id = NewId(), StoreId = store, UserId = admin, IsAdministrator = true },
             new StoreTests { Id = NewId(), TestId = first.Id, StoreId = store }, new StoreTests { Id = NewId(), TestId = second.Id, StoreId = store });
-        foreach (var (user, test) in new[] { (ann, first), (ann, second), (bob, first), (bob, elsewhere) })
+        foreach (var (user, test) in new[] { (ann, first), (ann, second), (bob, first), (bob, elsewhere), (cid, second) })
         {
             await host.OkAsync(HttpMethod.Post, "api/app/user-test-statistics-admin/insert", new { userTestId = await UserTestAsync(user, test) });
         }
@@ -161,9 +162,10 @@ public class ResultsStatisticsTests(HostFixture host)
         var every = await GetAsync("user-test-statistics-store/get-page?maxResultCount=10000", admin);
         var pageTwo = await GetAsync("user-test-statistics-store/get-page?currentPage=2", clerk);
 
-        Assert.Equal(2, Total(own));
-        Assert.Equal([ann.ToString(), bob.ToString()], Of(own, "userId"));
-        Assert.Equal(["1", "0.5"], Of(own, "finishPer"));
+        // Three users on the page, each measured against the store's two tests.
+        Assert.Equal(3, Total(own));
+        Assert.Equal(ann.ToString(), Of(own, "userId")[0]);
+        Assert.Equal(["1", "0.5", "0.5"], Of(own, "finishPer"));
         Assert.Equal(2, Row(every, bob).GetProperty("simulateCount").GetInt32());
         Assert.Empty(Of(pageTwo, "userId"));
     }

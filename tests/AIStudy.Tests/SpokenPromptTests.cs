@@ -2,6 +2,7 @@ using System.Net;
 using System.Text.Json;
 using QuaviNia.TaldeTia.AICharacter.Character;
 using QuaviNia.TaldeTia.AIStudy.Enum;
+using QuaviNia.TaldeTia.FileSystem.File;
 using TestEntity = QuaviNia.TaldeTia.AIStudy.Test.Tests;
 using QuaviNia.TaldeTia.Site.Common;
 using QuaviNia.TaldeTia.Store.Store;
@@ -41,11 +42,14 @@ public class SpokenPromptTests(HostFixture host)
     {
         var timbre = SeedTimbre();
         var test = new TestEntity { Id = Guid.NewGuid(), ChannelId = Guid.NewGuid(), Type = TestType.System };
-        host.Seed(test);
+        var file = new Files { Id = Guid.NewGuid(), Url = "f/apple" };
+        host.Seed(test, file);
 
         var created = await host.OkAsync(HttpMethod.Post, "api/app/questions-admin/insert",
-            new { testId = test.Id, title = "Q", timbre = new { id = timbre, speedOfSpeech = -1, volume = 5 }, prompts = Prompts("hello"), successPrompts = new[] { new { text = "well done", isAudio = true } } });
+            new { testId = test.Id, title = "Q", timbre = new { id = timbre, speedOfSpeech = -1, volume = 5 }, prompts = Prompts("hello").Append(new { id = file.Id, text = "apple", isAudio = true }), successPrompts = new[] { new { text = "well done", isAudio = true } } });
         await AssertSpokenAsync(created.GetProperty("prompts"), "hello");
+        // A prompt on a file is spoken too.
+        Assert.EndsWith(".mp3", created.GetProperty("prompts")[2].GetProperty("audio").GetString());
         Assert.EndsWith(".mp3", created.GetProperty("successPrompts")[0].GetProperty("audio").GetString());
 
         var updated = await host.OkAsync(HttpMethod.Put, $"api/app/questions-admin/update/{created.GetProperty("id")}",
