@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Domain.Repositories;
@@ -102,7 +103,7 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
         {
             // The request is reused as a paging and sorting request. Sorting, SkipCount and
             // MaxResultCount are read from it below.
-            var pagedAndSortedResultRequestDto = UnsafeConvert.As<PagedAndSortedResultRequestDto>(input);
+            var pagedAndSortedResultRequestDto = Unsafe.As<PagedAndSortedResultRequestDto>(input);
             // 构建查询
             var queryable = await _evaluateTestsRepository.GetQueryableAsync().ConfigureAwait(false);
             var queryableTests = await _testsRepository.GetQueryableAsync().ConfigureAwait(false);
