@@ -118,7 +118,7 @@ public class TestResultManager : DomainService
     }
 }
 
-public class StoreTestManger : DomainService
+public class StoreTestManager : DomainService
 {
     public Task<StoreTests> CreateAsync(Guid testId, Guid storeId)
     {

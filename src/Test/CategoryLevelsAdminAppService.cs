@@ -60,9 +60,9 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
             // rows.
             pageRequest.SkipCount = input.GetSkipCount();
 
-            var categorieQueryable = await _categoriesRepository.GetQueryableAsync().ConfigureAwait(false);
+            var categoriesQueryable = await _categoriesRepository.GetQueryableAsync().ConfigureAwait(false);
 
-            var queryable_categories = categorieQueryable.Where(categories => categories.ChannelId == input.ChannelId).OrderByDescending(categories => categories.Sort);
+            var queryable_categories = categoriesQueryable.Where(categories => categories.ChannelId == input.ChannelId).OrderByDescending(categories => categories.Sort);
             // Total is counted before paging, so it covers every category in the channel, not just
             // this page.
             var totalCount = queryable_categories.Count();
@@ -82,12 +82,12 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
             {
                 var categoryIds = list.Select(x => x.Id).ToList();
                 // Levels are fetched in one query for only this page's category ids.
-                var categoryLevles = await _categoryLevelsRepository.GetListAsync(x => categoryIds.Contains(x.CategoryId)).ConfigureAwait(false);
-                if (categoryLevles != null && categoryLevles.Any())
+                var categoryLevels = await _categoryLevelsRepository.GetListAsync(x => categoryIds.Contains(x.CategoryId)).ConfigureAwait(false);
+                if (categoryLevels != null && categoryLevels.Any())
                 {
                     list.ForEach(x =>
                     {
-                        var ct = categoryLevles.FirstOrDefault(s => s.CategoryId == x.Id);
+                        var ct = categoryLevels.FirstOrDefault(s => s.CategoryId == x.Id);
                         // Categories with no level record keep the DTO's default Level.
                         if (ct != null)
                         {

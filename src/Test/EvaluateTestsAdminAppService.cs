@@ -242,12 +242,12 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
 
             // Any existing Evaluate entry for the user counts as already copied. This makes the
             // copy once per user, even if the channel's tests change later.
-            var exitings = await _userTestsRepository.FirstOrDefaultAsync(x => x.UserId == input.UserId
+            var existing = await _userTestsRepository.FirstOrDefaultAsync(x => x.UserId == input.UserId
             && x.Type == UserTestType.Evaluate).ConfigureAwait(false);
 
             // This check and the insert below are not atomic. Two calls at the same moment for one
             // user can both pass it.
-            if (exitings != null)
+            if (existing != null)
             {
                 return;
             }

@@ -10,12 +10,12 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
     public class TestCategoriesStoreAppService : AIStudyAppService, ITestCategoriesStoreAppService
     {
         private readonly ITestCategoriesRepository _testCategoriesRepository;
-        private readonly TestCategoriesManager _testCategroiesManager;
+        private readonly TestCategoriesManager _testCategoriesManager;
 
-        public TestCategoriesStoreAppService(ITestCategoriesRepository testCategoriesRepository, TestCategoriesManager testCategroiesManager)
+        public TestCategoriesStoreAppService(ITestCategoriesRepository testCategoriesRepository, TestCategoriesManager testCategoriesManager)
         {
             _testCategoriesRepository = testCategoriesRepository;
-            _testCategroiesManager = testCategroiesManager;
+            _testCategoriesManager = testCategoriesManager;
         }
 
 
@@ -25,7 +25,7 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
         /// </summary>
         public async Task InsertAsync(TestCategoriesCreateDto input)
         {
-            var testCategories = await _testCategroiesManager.CreateAsync(input.TestId, input.CategoryIds).ConfigureAwait(false);
+            var testCategories = await _testCategoriesManager.CreateAsync(input.TestId, input.CategoryIds).ConfigureAwait(false);
             await _testCategoriesRepository.InsertManyAsync(testCategories).ConfigureAwait(false);
         }
 

@@ -38,9 +38,9 @@ public class TestsStoreAppService : AIStudyAppService, ITestsStoreAppService
     private readonly IEvaluateTestsRepository _evaluateTestsRepository;
     private readonly IStoreTestsRepository _storeTestsRepository;
     private readonly IStoreUsersStoreAppService _storeUsersStoreAppService;
-    private readonly StoreTestManger _storeTestManger;
+    private readonly StoreTestManager _storeTestManager;
 
-    public TestsStoreAppService(ITestsRepository testsRepository, TestsManager testsManager, ITestCategoriesStoreAppService testCategoriesStoreAppService, ITestCategoriesRepository testsCategoriesRepository, IFilesRepository filesRepository, ITestShowsRepository testShowsRepository, IFileServersAdminAppService fileServersAdminAppService, IThirdPartyAppConfigsRepository thirdPartyAppConfigsRepository, ITimbresRepository timbresRepository, IEvaluateTestsRepository evaluateTestsRepository, IStoreTestsRepository storeTestsRepository, IStoreUsersStoreAppService storeUsersStoreAppService, StoreTestManger storeTestManger)
+    public TestsStoreAppService(ITestsRepository testsRepository, TestsManager testsManager, ITestCategoriesStoreAppService testCategoriesStoreAppService, ITestCategoriesRepository testsCategoriesRepository, IFilesRepository filesRepository, ITestShowsRepository testShowsRepository, IFileServersAdminAppService fileServersAdminAppService, IThirdPartyAppConfigsRepository thirdPartyAppConfigsRepository, ITimbresRepository timbresRepository, IEvaluateTestsRepository evaluateTestsRepository, IStoreTestsRepository storeTestsRepository, IStoreUsersStoreAppService storeUsersStoreAppService, StoreTestManager storeTestManager)
     {
         _testsRepository = testsRepository;
         _testsManager = testsManager;
@@ -54,7 +54,7 @@ public class TestsStoreAppService : AIStudyAppService, ITestsStoreAppService
         _evaluateTestsRepository = evaluateTestsRepository;
         _storeTestsRepository = storeTestsRepository;
         _storeUsersStoreAppService = storeUsersStoreAppService;
-        _storeTestManger = storeTestManger;
+        _storeTestManager = storeTestManager;
     }
 
     #endregion
@@ -232,7 +232,7 @@ public class TestsStoreAppService : AIStudyAppService, ITestsStoreAppService
         }
         // The store link is what lets this store read, update and delete the paper later; the
         // three other methods reject a paper that has no link to the caller's store.
-        StoreTests storeTest = await _storeTestManger.CreateAsync(model.Id, storeUsersCurrent.Store.Id).ConfigureAwait(false);
+        StoreTests storeTest = await _storeTestManager.CreateAsync(model.Id, storeUsersCurrent.Store.Id).ConfigureAwait(false);
         storeTest = await _storeTestsRepository.InsertAsync(storeTest).ConfigureAwait(false);
         return ObjectMapper.Map<Tests, TestsCreateResponseDto>(model);
     }

@@ -9,9 +9,9 @@ namespace QuaviNia.TaldeTia.AIStudy;
 /// <summary>
 /// Maps store-side Tests entities to their response DTOs, validated by source members only.
 /// </summary>
-public class AIStudyStroeApplicationAutoMapperProfile : Profile
+public class AIStudyStoreApplicationAutoMapperProfile : Profile
 {
-    public AIStudyStroeApplicationAutoMapperProfile()
+    public AIStudyStoreApplicationAutoMapperProfile()
     {
         // Empty actions set nothing, so Prompts and Config still map by name.
         CreateMap<Tests, TestsDto>(MemberList.Source)
