@@ -111,24 +111,24 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
 
             // This is a left join, so tests without a display row are still listed. For those
             // tests, TestId and ShowType come from a missing row and are null.
-            var queryJoinTestsAndTestsShow = await Task.FromResult(from a in queryableTests
-                                                                   join b in queryableTestShows on a.Id equals b.TestId into tb
-                                                                   from b1 in tb.DefaultIfEmpty()
-                                                                   select new
-                                                                   {
-                                                                       Id = a.Id,
-                                                                       Title = a.Title,
-                                                                       Description = a.Description,
-                                                                       Cover = a.Cover,
-                                                                       Status = a.Status,
-                                                                       Sort = a.Sort,
-                                                                       Type = a.Type,
-                                                                       TimeLimit = a.TimeLimit,
-                                                                       IsCompulsory = a.IsCompulsory,
-                                                                       TestId = (Guid?)b1.TestId,
-                                                                       ShowType = (int?)b1.ShowType,
-                                                                       TenantId = a.TenantId,
-                                                                   }).ConfigureAwait(false);
+            var queryJoinTestsAndTestsShow = from a in queryableTests
+                                             join b in queryableTestShows on a.Id equals b.TestId into tb
+                                             from b1 in tb.DefaultIfEmpty()
+                                             select new
+                                             {
+                                                 Id = a.Id,
+                                                 Title = a.Title,
+                                                 Description = a.Description,
+                                                 Cover = a.Cover,
+                                                 Status = a.Status,
+                                                 Sort = a.Sort,
+                                                 Type = a.Type,
+                                                 TimeLimit = a.TimeLimit,
+                                                 IsCompulsory = a.IsCompulsory,
+                                                 TestId = (Guid?)b1.TestId,
+                                                 ShowType = (int?)b1.ShowType,
+                                                 TenantId = a.TenantId,
+                                             };
 
             // The inner join on the link table keeps only tests attached to the requested channel.
             var query = from btests in queryJoinTestsAndTestsShow
@@ -173,12 +173,12 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
                 if (categoryIds.Count > 0)
                 {
                     var queryableCategories = await _testsCategoriesRepository.GetQueryableAsync().ConfigureAwait(false);
-                    var categoryArticleIds = list.Select(x => x.Id).ToList();
+                    var testIds = list.Select(x => x.Id).ToList();
 
                     // This loads the category links for every test on this page in one query,
                     // rather than one query per test.
                     var queryCategories = from data in queryableCategories
-                                          where categoryArticleIds.Contains(data.TestId)
+                                          where testIds.Contains(data.TestId)
 
                                           select new
                                           {
@@ -186,7 +186,7 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
                                               data.TestId
                                           };
 
-                    var categories = await Task.FromResult(queryCategories.ToList()).ConfigureAwait(false);
+                    var categories = queryCategories.ToList();
 
                     // categoryIds is reused here. It now holds category ids, not the test ids it
                     // started with.
@@ -211,7 +211,7 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
                         // This filters the category query to the current test, giving one database
                         // round trip per row on the page.
                         var categoryItems = queryableCategories.Where(x => x.TestId == data.Id).ToList();
-                        var dataTestCategorys = ObjectMapper.Map<List<TestCategories>, List<AnswerTestCategoryDto>>(categoryItems.ToList());
+                        var dataTestCategorys = ObjectMapper.Map<List<TestCategories>, List<AnswerTestCategoryDto>>(categoryItems);
 
                         item.Categories = dataTestCategorys;
                         items.Add(item);

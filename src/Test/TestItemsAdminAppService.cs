@@ -326,9 +326,8 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
             var queryable = await _testItemsRepository.GetQueryableAsync();
 
             queryable = queryable.Where(testItems => testItems.TestId == input.TestId);
-            // Status is compared as nullable int so the filter is applied only when a status was
-            // supplied.
-            queryable = queryable.WhereIf(input.Status.HasValue, x => (int?) x.Status == (int?) input.Status);
+            // The status filter is applied only when a status was supplied.
+            queryable = queryable.WhereIf(input.Status.HasValue, x => x.Status == input.Status);
             // The keyword is trimmed only for matching. The empty check runs on the untrimmed
             // value, so a keyword of spaces only still filters with an empty Contains.
             queryable = queryable.WhereIf(!String.IsNullOrEmpty(input.Keyword), x => x.Title.Contains(input.Keyword.Trim()));
@@ -336,10 +335,10 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
             // The total count is taken after filtering but before paging, so it counts all
             // matching items rather than just this page.
             var queryCount = queryable.Count();
-            var listDto = queryable.OrderByDescending(x => x.Sort).ThenByDescending(x => x.CreationTime).PageBy(pagedResultRequestDto).ToList();
-            var tsModels = ObjectMapper.Map<List<TestItems>, List<TestItemsPageResponseDto>>(listDto);
+            var pageItems = queryable.OrderByDescending(x => x.Sort).ThenByDescending(x => x.CreationTime).PageBy(pagedResultRequestDto).ToList();
+            var pageDtos = ObjectMapper.Map<List<TestItems>, List<TestItemsPageResponseDto>>(pageItems);
 
-            dto = new PagedResultDto<TestItemsPageResponseDto>(queryCount, tsModels);
+            dto = new PagedResultDto<TestItemsPageResponseDto>(queryCount, pageDtos);
 
             return dto;
         }
