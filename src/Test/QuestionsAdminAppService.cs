@@ -549,14 +549,13 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
                 throw new OnlyCanSelectSystemTestErrorException();
             }
             PagedResultDto<QuestionsPageResponseDto> pagedResultDto = new PagedResultDto<QuestionsPageResponseDto>();
-            PagedAndSortedResultRequestDto input2 = new PagedAndSortedResultRequestDto();
-            input2.MaxResultCount = input.PageSize;
+            PagedAndSortedResultRequestDto pageRequest = new PagedAndSortedResultRequestDto();
+            pageRequest.MaxResultCount = input.PageSize;
             // The skip comes from the request's own paging. For example, PageSize 10 on the third
             // page would skip 20 if GetSkipCount is (page - 1) * size.
-            input2.SkipCount = input.GetSkipCount();
+            pageRequest.SkipCount = input.GetSkipCount();
             var questions = await _questionsRepository.GetQueryableAsync().ConfigureAwait(false);
-            // The lambda parameter shadows the outer queryable name but only refers to each row.
-            questions = questions.Where(questions => questions.TestId == input.TestId);
+            questions = questions.Where(x => x.TestId == input.TestId);
             // A null Status means all statuses. A keyword made only of spaces passes the
             // IsNullOrEmpty check but trims to "", and Contains("") matches every title.
             questions = questions.WhereIf(input.Status is not null, x => x.Status == input.Status)
@@ -565,7 +564,7 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
             // matches across all pages.
             long totalCount = questions.Count();
             //执行查询
-            List<Questions> questionsList = questions.OrderByDescending(x => x.Sort).ThenByDescending(x => x.CreationTime).PageBy(input2).ToList();
+            List<Questions> questionsList = questions.OrderByDescending(x => x.Sort).ThenByDescending(x => x.CreationTime).PageBy(pageRequest).ToList();
             List<QuestionsPageResponseDto> responseDtos = ObjectMapper.Map<List<Questions>, List<QuestionsPageResponseDto>>(questionsList);
             pagedResultDto = new PagedResultDto<QuestionsPageResponseDto>(totalCount, responseDtos);
             return pagedResultDto;

@@ -44,21 +44,21 @@ public class TestResultAdminAppService : AIStudyAppService, ITestResultAdminAppS
 
         var queryable = await _testResultRepository.GetQueryableAsync().ConfigureAwait(false);
 
-        var queryable2 = await _testsRepository.GetQueryableAsync().ConfigureAwait(false);
+        var testsQueryable = await _testsRepository.GetQueryableAsync().ConfigureAwait(false);
 
-        var queryable3 =
-            queryable.Join(queryable2, x => x.TestId, x => x.Id, (a, b) => new { a, b }).Where(x => userIds.Contains(x.a.UserId))
+        var filteredQuery =
+            queryable.Join(testsQueryable, x => x.TestId, x => x.Id, (a, b) => new { a, b }).Where(x => userIds.Contains(x.a.UserId))
                 .WhereIf(input.Keyword != null && input.Keyword.Trim() != "", x => x.b.Name.Contains(input.Keyword!))
                 .WhereIf(input.StartTime != null, x => x.a.CreationTime.Date >= input.StartTime)
                 .WhereIf(input.EndTime != null, x => x.a.CreationTime.Date <= input.EndTime)
                 ;
-        var count = queryable3.LongCount();
+        var count = filteredQuery.LongCount();
 
         queryable = await _testResultRepository.GetQueryableAsync().ConfigureAwait(false);
 
-        queryable2 = await _testsRepository.GetQueryableAsync().ConfigureAwait(false);
+        testsQueryable = await _testsRepository.GetQueryableAsync().ConfigureAwait(false);
 
-        var items = queryable.Join(queryable2, x => x.TestId, x => x.Id, (a, b) => new { a, b })
+        var items = queryable.Join(testsQueryable, x => x.TestId, x => x.Id, (a, b) => new { a, b })
             .Where(x => userIds.Contains(x.a.UserId))
             .WhereIf(input.Keyword != null && input.Keyword.Trim() != "", x => x.b.Name.Contains(input.Keyword!))
             .WhereIf(input.StartTime != null, x => x.a.CreationTime.Date >= input.StartTime)
@@ -75,9 +75,9 @@ public class TestResultAdminAppService : AIStudyAppService, ITestResultAdminAppS
             })
             .ToList();
 
-        var userIds2 = items.Select(x => x.UserId).ToList();
+        var pageUserIds = items.Select(x => x.UserId).ToList();
 
-        var users = await _identityUserRepository.GetListByIdsAsync(userIds2).ConfigureAwait(false);
+        var users = await _identityUserRepository.GetListByIdsAsync(pageUserIds).ConfigureAwait(false);
 
         items.ForEach(x =>
         {

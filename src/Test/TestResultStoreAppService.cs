@@ -38,8 +38,8 @@ public class TestResultStoreAppService : AIStudyAppService, ITestResultStoreAppS
 
         if (currentUser.OrganizationId != null)
         {
-            var queryable1 = await _storeTestsRepository.GetQueryableAsync().ConfigureAwait(false);
-            var testIds = queryable1.Where(x => x.StoreId == currentUser.Store.Id).Select(x => x.TestId).ToList();
+            var storeTestsQueryable = await _storeTestsRepository.GetQueryableAsync().ConfigureAwait(false);
+            var testIds = storeTestsQueryable.Where(x => x.StoreId == currentUser.Store.Id).Select(x => x.TestId).ToList();
             var resultQuery = await _testResultRepository.GetQueryableAsync().ConfigureAwait(false);
             userIds = resultQuery.Where(x => testIds.Contains(x.TestId)).Select(x => x.UserId).Distinct().ToList();
         }
@@ -57,23 +57,23 @@ public class TestResultStoreAppService : AIStudyAppService, ITestResultStoreAppS
 
         var queryable = await _testResultRepository.GetQueryableAsync().ConfigureAwait(false);
 
-        var queryable2 = await _testsRepository.GetQueryableAsync().ConfigureAwait(false);
+        var testsQueryable = await _testsRepository.GetQueryableAsync().ConfigureAwait(false);
 
-        var queryable3 =
-            queryable.Join(queryable2, x => x.TestId, x => x.Id, (a, b) => new { a, b }).Where(x => userIds.Contains(x.a.UserId))
+        var filteredQuery =
+            queryable.Join(testsQueryable, x => x.TestId, x => x.Id, (a, b) => new { a, b }).Where(x => userIds.Contains(x.a.UserId))
                 .WhereIf(input.Keyword != null && input.Keyword.Trim() != "", x => x.b.Name.Contains(input.Keyword!))
                 .WhereIf(input.StartTime != null, x => x.a.CreationTime.Date >= input.StartTime)
                 .WhereIf(input.EndTime != null, x => x.a.CreationTime.Date <= input.EndTime)
                 ;
-        var count = queryable3.LongCount();
+        var count = filteredQuery.LongCount();
 
         if (currentUser.OrganizationId != null)
         {
-            var queryable1 = await _storeTestsRepository.GetQueryableAsync().ConfigureAwait(false);
-            var testIds = queryable1.Where(x => x.StoreId == currentUser.Store.Id).Select(x => x.TestId).ToList();
+            var storeTestsQueryable = await _storeTestsRepository.GetQueryableAsync().ConfigureAwait(false);
+            var testIds = storeTestsQueryable.Where(x => x.StoreId == currentUser.Store.Id).Select(x => x.TestId).ToList();
             queryable = await _testResultRepository.GetQueryableAsync().ConfigureAwait(false);
-            queryable2 = await _testsRepository.GetQueryableAsync().ConfigureAwait(false);
-            var items = queryable.Where(x => testIds.Contains(x.TestId)).Join(queryable2, x => x.TestId, x => x.Id, (a, b) => new { a, b })
+            testsQueryable = await _testsRepository.GetQueryableAsync().ConfigureAwait(false);
+            var items = queryable.Where(x => testIds.Contains(x.TestId)).Join(testsQueryable, x => x.TestId, x => x.Id, (a, b) => new { a, b })
                 .Where(x => userIds.Contains(x.a.UserId))
                 .WhereIf(input.Keyword != null && input.Keyword.Trim() != "", x => x.b.Name.Contains(input.Keyword!))
                 .WhereIf(input.StartTime != null, x => x.a.CreationTime.Date >= input.StartTime)
@@ -90,9 +90,9 @@ public class TestResultStoreAppService : AIStudyAppService, ITestResultStoreAppS
                 })
                 .ToList();
 
-            var userIds2 = items.Select(x => x.UserId).ToList();
+            var pageUserIds = items.Select(x => x.UserId).ToList();
 
-            var users = await _identityUserRepository.GetListByIdsAsync(userIds2).ConfigureAwait(false);
+            var users = await _identityUserRepository.GetListByIdsAsync(pageUserIds).ConfigureAwait(false);
 
             items.ForEach(x =>
             {
@@ -102,7 +102,7 @@ public class TestResultStoreAppService : AIStudyAppService, ITestResultStoreAppS
                     x.UserName = item.Name;
                 }
             });
-            result.TotalCount = queryable3.Where(x => testIds.Contains(x.a.TestId)).LongCount();
+            result.TotalCount = filteredQuery.Where(x => testIds.Contains(x.a.TestId)).LongCount();
             result.Items = items;
 
         }
@@ -110,9 +110,9 @@ public class TestResultStoreAppService : AIStudyAppService, ITestResultStoreAppS
         {
             queryable = await _testResultRepository.GetQueryableAsync().ConfigureAwait(false);
 
-            queryable2 = await _testsRepository.GetQueryableAsync().ConfigureAwait(false);
+            testsQueryable = await _testsRepository.GetQueryableAsync().ConfigureAwait(false);
 
-            var items = queryable.Join(queryable2, x => x.TestId, x => x.Id, (a, b) => new { a, b })
+            var items = queryable.Join(testsQueryable, x => x.TestId, x => x.Id, (a, b) => new { a, b })
                 .Where(x => userIds.Contains(x.a.UserId))
                 .WhereIf(input.Keyword != null && input.Keyword.Trim() != "", x => x.b.Name.Contains(input.Keyword!))
                 .WhereIf(input.StartTime != null, x => x.a.CreationTime.Date >= input.StartTime)
@@ -129,9 +129,9 @@ public class TestResultStoreAppService : AIStudyAppService, ITestResultStoreAppS
                 })
                 .ToList();
 
-            var userIds2 = items.Select(x => x.UserId).ToList();
+            var pageUserIds = items.Select(x => x.UserId).ToList();
 
-            var users = await _identityUserRepository.GetListByIdsAsync(userIds2).ConfigureAwait(false);
+            var users = await _identityUserRepository.GetListByIdsAsync(pageUserIds).ConfigureAwait(false);
 
             items.ForEach(x =>
             {

@@ -102,8 +102,8 @@ namespace QuaviNia.TaldeTia.AIStudy.Test
 
       // Any single test still pointing at this entry blocks deletion; one match is enough, so
       // FirstOrDefault is used instead of a count.
-      var settings = await _testsRepository.FirstOrDefaultAsync(x => x.TestShowId == model.Id).ConfigureAwait(false);
-      if (settings != null)
+      var testUsingShow = await _testsRepository.FirstOrDefaultAsync(x => x.TestShowId == model.Id).ConfigureAwait(false);
+      if (testUsingShow != null)
       {
         // The error carries the title, not the id, so staff can tell which entry is in use.
         throw new TestShowInUseErrorException(model.Title);

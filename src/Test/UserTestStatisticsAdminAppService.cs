@@ -76,31 +76,31 @@ public async Task<PagedResultDto<UserTestStatisticsPageResponseDto>> GetPageAsyn
 				};
 
 
-        var query = await _userTestStatisticsRepository.GetQueryableAsync().ConfigureAwait(false);
-        var query1 = await _testsRepository.GetQueryableAsync().ConfigureAwait(false);
-        var query2 = await _userTestsRepository.GetQueryableAsync().ConfigureAwait(false);
+        var statisticsQuery = await _userTestStatisticsRepository.GetQueryableAsync().ConfigureAwait(false);
+        var testsQuery = await _testsRepository.GetQueryableAsync().ConfigureAwait(false);
+        var userTestsQuery = await _userTestsRepository.GetQueryableAsync().ConfigureAwait(false);
 
 
         // Each row is one statistics record joined to its user test and test; practice attempts
         // are excluded here, so a user's count is the number of statistics records on non-practice
         // tests.
-        var q = query2.Where(uw => uw.TestType != "practice").Join(query1, uw => uw.TestId, w => w.Id, (uw, w) => new { uw, w }).Join(query, can => can.uw.Id, consume => consume.UserTestId, (can, consume) => new { can, consume });
+        var records = userTestsQuery.Where(userTest => userTest.TestType != "practice").Join(testsQuery, userTest => userTest.TestId, test => test.Id, (userTest, test) => new { userTest, test }).Join(statisticsQuery, joined => joined.userTest.Id, statistic => statistic.UserTestId, (joined, statistic) => new { joined, statistic });
         
         
         // 3. 处理分组条件
-        var gr = q.GroupBy(u => u.can.uw.UserId).Select(g => new
+        var userCounts = records.GroupBy(u => u.joined.userTest.UserId).Select(g => new
         {
             UserId = g.Key,
-            GuessCount = g.Count()
+            SimulateCount = g.Count()
         });// 按用户ID分组
         // The denominator counts non-practice user tests, the same ones the numerator above counts
         // records on. For example, 3 counted records against a total of 12 gives a ratio of 0.25.
-        var totalCount = query1.Join(query2,c => c.Id, q => q.TestId, (c,q) => new { c, q }).Where(t => t.q.TestType != "practice").LongCount();
+        var totalCount = testsQuery.Join(userTestsQuery, test => test.Id, userTest => userTest.TestId, (test, userTest) => new { test, userTest }).Where(x => x.userTest.TestType != "practice").LongCount();
 
 
 
         // 4. 排序
-        var sortedQuery = gr.OrderByDescending(g => g.GuessCount);
+        var sortedQuery = userCounts.OrderByDescending(g => g.SimulateCount);
 
         // 5. 分页
         var pagedList = sortedQuery.Skip(page.SkipCount).Take(page.MaxResultCount).ToList();
@@ -116,9 +116,9 @@ public async Task<PagedResultDto<UserTestStatisticsPageResponseDto>> GetPageAsyn
 		    var dto = new UserTestStatisticsPageResponseDto
 			{
 				UserId = x.UserId,
-				SimulateCount = x.GuessCount,
+				SimulateCount = x.SimulateCount,
 				TotalAnswered = totalCount,
-				FinishPer = totalCount == 0? 0 :(decimal) x.GuessCount / totalCount
+				FinishPer = totalCount == 0? 0 :(decimal) x.SimulateCount / totalCount
 			};
 			// A user missing from the lookup still gets a row, with UserName left unset.
 			var user = users.FirstOrDefault(u => u.Id == x.UserId);
@@ -131,7 +131,7 @@ public async Task<PagedResultDto<UserTestStatisticsPageResponseDto>> GetPageAsyn
 
         // 6. 返回结果
         return new PagedResultDto<UserTestStatisticsPageResponseDto>(
-            gr.Count(),
+            userCounts.Count(),
             items
         );
     }

@@ -60,51 +60,51 @@ public async Task<PagedResultDto<UserTestStatisticsPageResponseDto>> GetPageAsyn
         // bypass depend on it.
         StoreUsersCurrentDto storeUsersCurrent = await _storeUsersStoreAppService.CurrentAsync().ConfigureAwait(false);
 
-        var query = await _userTestStatisticsRepository.GetQueryableAsync().ConfigureAwait(false);
+        var statisticsQuery = await _userTestStatisticsRepository.GetQueryableAsync().ConfigureAwait(false);
 
-        var query1 = await _testsRepository.GetQueryableAsync().ConfigureAwait(false);
+        var testsQuery = await _testsRepository.GetQueryableAsync().ConfigureAwait(false);
 
-        var query2 = await _userTestsRepository.GetQueryableAsync().ConfigureAwait(false);
-        var query3 = await _storeTestsRepository.GetQueryableAsync().ConfigureAwait(false);
+        var userTestsQuery = await _userTestsRepository.GetQueryableAsync().ConfigureAwait(false);
+        var storeTestsQuery = await _storeTestsRepository.GetQueryableAsync().ConfigureAwait(false);
         
         // Unlike the admin service, practice tests are not excluded here, so every statistics
         // record counts toward a user's total.
-        var q = query2.Join(query1,
-                uw => uw.TestId,
-                w => w.Id,
-                (uw, w) => new {uw, w })
-                .Join(query,
-                can => can.uw.Id,
-                consume => consume.UserTestId,
-                (can, consume) => new { can, consume });
+        var records = userTestsQuery.Join(testsQuery,
+                userTest => userTest.TestId,
+                test => test.Id,
+                (userTest, test) => new {userTest, test })
+                .Join(statisticsQuery,
+                joined => joined.userTest.Id,
+                statistic => statistic.UserTestId,
+                (joined, statistic) => new { joined, statistic });
         // Administrators skip the filter and see every store's records; everyone else sees only
         // rows for their own StoreId.
         if (!storeUsersCurrent.IsAdministrator)
         {
         // Dereferences Data, so a non-administrator must have a current store record.
-        q = q.Where(q=> q.can.w.StoreId == storeUsersCurrent.Data.StoreId);
+        records = records.Where(x=> x.joined.test.StoreId == storeUsersCurrent.Data.StoreId);
         }
 
 		
 				
         // 3. 处理分组条件
         
-        var gr = q.GroupBy(u => u.can.uw.UserId)
+        var userCounts = records.GroupBy(u => u.joined.userTest.UserId)
         .Select(g => new
         {
             UserId = g.Key,               
-            GuessCount = g.Count() 
+            SimulateCount = g.Count() 
         });// 按用户ID分组
 
         // Ids of tests that appear in the filtered join; duplicates do not matter because the set
         // is only used in Contains.
-        var can = q.Select(a=> a.can.w.Id);
+        var testIds = records.Select(a=> a.joined.test.Id);
         // Counts store-test rows whose TestId is in that set, following the same store filter as
         // the ranking. This is the denominator for every row, e.g. 5 tests by a user against 20
         // gives 0.25.
-        var totalCount = query3.Where(w=>can.Contains(w.TestId)).LongCount();
+        var totalCount = storeTestsQuery.Where(w=>testIds.Contains(w.TestId)).LongCount();
         // 4. 排序
-        var sortedQuery = gr.OrderByDescending(g => g.GuessCount);
+        var sortedQuery = userCounts.OrderByDescending(g => g.SimulateCount);
 
         // 5. 分页
         var pagedList = sortedQuery
@@ -125,9 +125,9 @@ public async Task<PagedResultDto<UserTestStatisticsPageResponseDto>> GetPageAsyn
 				var dto = new UserTestStatisticsPageResponseDto
 				{
 					UserId = x.UserId,
-					SimulateCount = x.GuessCount,
+					SimulateCount = x.SimulateCount,
 					TotalAnswered = totalCount,
-					FinishPer = totalCount == 0? 0 :(decimal) x.GuessCount / totalCount,
+					FinishPer = totalCount == 0? 0 :(decimal) x.SimulateCount / totalCount,
 				};
 				// Users not found keep a null UserName but are still listed with their counts.
 				var user = users.FirstOrDefault(u => u.Id == x.UserId);
@@ -140,7 +140,7 @@ public async Task<PagedResultDto<UserTestStatisticsPageResponseDto>> GetPageAsyn
 
         // 7. 返回结果
         return new PagedResultDto<UserTestStatisticsPageResponseDto>(
-            gr.Count(),
+            userCounts.Count(),
             items
         );
     }
